@@ -161,7 +161,15 @@ namespace AddIn
             }
             else if (name.StartsWith("Tax_", StringComparison.OrdinalIgnoreCase) && tableTaxes.ContainsKey(name)) 
             {
-                tableTaxes[name] = Convert.ToUInt32(value); 
+                try
+                {
+                    tableTaxes[name] = Convert.ToUInt32(value); 
+                }
+                catch (Exception e)
+                {
+                    SetError(Error.Ошибка_преобразования_параметра, e.Message);
+                    return false;
+                }
             }
             else
             {

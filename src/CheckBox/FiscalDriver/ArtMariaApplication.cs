@@ -4,16 +4,10 @@ using System.ComponentModel.DataAnnotations;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using CheckBox.Driver;
-using CheckBox.Driver.Codes;
 using CheckBox.Driver.Exceptions;
-using CheckBox.Driver.Extensions;
 using CheckBox.Driver.Internal;
-using CheckBox.Driver.Models.Cash;
-using CheckBox.Driver.Models.Enums;
-using CheckBox.Driver.Models.Period;
 using CheckBox.Driver.Models.Responses;
 using CheckBox.Driver.Models.Schemas;
-using CheckBox.FiscalDriver.Extensions;
 using Serilog;
 
 namespace CheckBox.FiscalDriver
@@ -870,10 +864,9 @@ namespace CheckBox.FiscalDriver
         /// <returns></returns>
         public int RegistrUniversal([In][MarshalAs(UnmanagedType.BStr)] string name, [In] uint ulSum, [In] uint ulPrice, [In] uint ulQnty, [In] int iWeight, [In] int iRound, [In] int iTaxA, [In] int iTaxB, [In] int iTaxV, [In] int iTaxG, [In] int iTaxD, [In] int iTaxE, [In] int iTaxJ, [In] int iTaxZ, [In] uint ulCode, [In][MarshalAs(UnmanagedType.BStr)] string DisName, [In] int lDiscount)
         {
-            // The item is registered with the return flag set, the same as ReturnItem.
             Log.Information($"Calling method [{nameof(RegistrUniversal)}], name=[{name}], ulSum=[{ulSum}], ulPrice=[{ulPrice}], ulQnty=[{ulQnty}], iWeight=[{iWeight}], iRound=[{iRound}], iTaxA=[{iTaxA}], iTaxB=[{iTaxB}], iTaxV=[{iTaxV}], iTaxG=[{iTaxG}], iTaxD=[{iTaxD}], iTaxE=[{iTaxE}], iTaxJ=[{iTaxJ}], iTaxZ=[{iTaxZ}], ulCode=[{ulCode}], DisName=[{DisName}], lDiscount=[{lDiscount}]");
             var taxes = SetTaxes(iTaxA, iTaxB, iTaxV, iTaxG, iTaxD, iTaxE, iTaxJ, iTaxZ);
-            return AddReceiptItem(name, ulPrice, ulQnty, taxes, lDiscount, true, "1") ? OK : GeneralError;
+            return AddReceiptItem(name, ulPrice, ulQnty, taxes, lDiscount, false, "1") ? OK : GeneralError;
         }
 
         /// <summary>
@@ -899,11 +892,8 @@ namespace CheckBox.FiscalDriver
         /// <returns></returns>
         public int ReturnUniversal([In][MarshalAs(UnmanagedType.BStr)] string name, [In] uint ulSum, [In] uint ulPrice, [In] uint ulQnty, [In] int iWeight, [In] int iRound, [In] int iTaxA, [In] int iTaxB, [In] int iTaxV, [In] int iTaxG, [In] int iTaxD, [In] int iTaxE, [In] int iTaxJ, [In] int iTaxZ, [In] uint ulCode, [In][MarshalAs(UnmanagedType.BStr)] string DisName, [In] int lDiscount)
         {
-            // Only groups A and B are applied, even though all eight flags are received.
-            Log.Information($"Calling method [{nameof(ReturnUniversal)}], name=[{name}], ulSum=[{ulSum}], ulPrice=[{ulPrice}], ulQnty=[{ulQnty}], iWeight=[{iWeight}], iRound=[{iRound}], iTaxA=[{iTaxA}], iTaxB=[{iTaxB}], ulCode=[{ulCode}], DisName=[{DisName}], lDiscount=[{lDiscount}]");
-            var taxes = new List<int>();
-            if (iTaxA == 1) taxes.Add(1);
-            if (iTaxB == 1) taxes.Add(2);
+            Log.Information($"Calling method [{nameof(ReturnUniversal)}], name=[{name}], ulSum=[{ulSum}], ulPrice=[{ulPrice}], ulQnty=[{ulQnty}], iWeight=[{iWeight}], iRound=[{iRound}], iTaxA=[{iTaxA}], iTaxB=[{iTaxB}], iTaxV=[{iTaxV}], iTaxG=[{iTaxG}], iTaxD=[{iTaxD}], iTaxE=[{iTaxE}], iTaxJ=[{iTaxJ}], iTaxZ=[{iTaxZ}], ulCode=[{ulCode}], DisName=[{DisName}], lDiscount=[{lDiscount}]");
+            var taxes = SetTaxes(iTaxA, iTaxB, iTaxV, iTaxG, iTaxD, iTaxE, iTaxJ, iTaxZ);
             return AddReceiptItem(name, ulPrice, ulQnty, taxes, lDiscount, true, "1") ? OK : GeneralError;
         }
 
