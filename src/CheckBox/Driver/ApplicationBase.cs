@@ -229,22 +229,8 @@ namespace CheckBox.Driver
         protected bool AddReceiptPay(int type, string label, double sum, string cardMask, string bankName, string authCode, string rrn,
             string paymentSystem, string ownerName, string terminal, string acquirerAndSeller, string receiptNo, bool signatureRequired)
         {
-            (payments = payments ?? new List<CardPayment>()).Add(new CardPayment
-            {
-                Type = type == 0 ? "CASH" : "CASHLESS",
-                Value = Math.Round(sum * 100),
-                Label = label,
-                CardMask = cardMask,
-                BankName = bankName,
-                AuthCode = authCode,
-                Rrn = rrn,
-                PaymentSystem = paymentSystem,
-                OwnerName = ownerName,
-                Terminal = terminal,
-                AcquirerAndSeller = acquirerAndSeller,
-                ReceiptNo = receiptNo,
-                SignatureRequired = signatureRequired
-            });
+            (payments = payments ?? new List<CardPayment>()).Add(Payment(type == 0 ? "CASH" : "CASHLESS", sum, label, cardMask, bankName, authCode, rrn,
+                paymentSystem, ownerName, terminal, acquirerAndSeller, receiptNo, signatureRequired));
             return true;
         }
 
@@ -343,24 +329,32 @@ namespace CheckBox.Driver
         {
             return Register("receipt/cash-withdrawal", () => new
             {
-                Payment = new CardPayment
-                {
-                    Type = "CASHLESS",
-                    Value = Math.Round(cash * 100),
-                    Label = Config.Driver.Payments[paymentType],
-                    CardMask = cardMask,
-                    BankName = bankName,
-                    AuthCode = authCode,
-                    Rrn = rrn,
-                    PaymentSystem = paymentSystem,
-                    OwnerName = ownerName,
-                    Terminal = terminal,
-                    AcquirerAndSeller = acquirerAndSeller,
-                    ReceiptNo = receiptNo,
-                    SignatureRequired = signatureRequired
-                },
+                Payment = Payment("CASHLESS", cash, Config.Driver.Payments[paymentType], cardMask, bankName, authCode, rrn,
+                    paymentSystem, ownerName, terminal, acquirerAndSeller, receiptNo, signatureRequired),
                 Commission = Math.Round(commission * 100)
             });
+        }
+
+        /// <summary>A payment of a sum in hryvnias, with the card details.</summary>
+        private static CardPayment Payment(string type, double sum, string label, string cardMask, string bankName, string authCode, string rrn,
+            string paymentSystem, string ownerName, string terminal, string acquirerAndSeller, string receiptNo, bool signatureRequired)
+        {
+            return new CardPayment
+            {
+                Type = type,
+                Value = Math.Round(sum * 100),
+                Label = label,
+                CardMask = cardMask,
+                BankName = bankName,
+                AuthCode = authCode,
+                Rrn = rrn,
+                PaymentSystem = paymentSystem,
+                OwnerName = ownerName,
+                Terminal = terminal,
+                AcquirerAndSeller = acquirerAndSeller,
+                ReceiptNo = receiptNo,
+                SignatureRequired = signatureRequired
+            };
         }
     }
 }
