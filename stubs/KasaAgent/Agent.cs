@@ -99,8 +99,9 @@ namespace KasaAgent
                     {
                         Handle(listener.GetContext());
                     }
-                    catch (Exception) when (!listener.IsListening)
+                    catch (Exception)
                     {
+                        // A stopped listener or a caller gone before its answer: serve the next one.
                     }
                 }
             }) { IsBackground = true }.Start();

@@ -174,10 +174,11 @@ namespace Driver.Tests
         }
 
         [Fact]
-        public void A7_A8_ZReportClosesTheShift_AndTheNextDocumentOpensANewOne()
+        public void A7_A8_ZReportClosesTheShift_AndTheNextDocumentOpensANewOneFromItsBalance()
         {
             CashSale(100);
             var serial = agent.Shift.Serial;
+            var balance = Balances()[5];
             Assert.Equal(OK, maria.XReport());
             Assert.Contains($"X-ЗВІТ, зміна № {serial}", agent.PrintedFrom("X-ЗВІТ"));
             Assert.Equal(OK, maria.ZReport());
@@ -190,6 +191,7 @@ namespace Driver.Tests
             CashSale(100);
             Assert.Equal(OK, maria.GLCN());
             Assert.Equal(new[] { agent.Last.Serial.ToString(), "0", (serial + 1).ToString() }, new[] { maria.s1, maria.s5, maria.s6 });
+            Assert.Equal(balance, Balances()[0]);
         }
 
         [Fact]
