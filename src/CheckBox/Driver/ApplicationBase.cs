@@ -186,6 +186,12 @@ namespace CheckBox.Driver
             return true;
         }
 
+        private bool IsReceiptOpen()
+        {
+            if (activeReceipt == null) lastErrorText = "Чек не відкрито.";
+            return activeReceipt != null;
+        }
+
         /// <summary>A line from a Maria 301 POS: price in kopecks, quantity in thousandths.</summary>
         protected bool AddReceiptItem(string name, uint price, uint quantity, List<int> taxes, int discount, bool isReturn, string code)
         {
@@ -201,11 +207,7 @@ namespace CheckBox.Driver
         /// <summary>A negative discount is a DISCOUNT of that size, a positive one an EXTRA_CHARGE.</summary>
         private bool AddGood(string name, long price, long quantity, List<int> taxes, long discount, bool isReturn, string code)
         {
-            if (activeReceipt == null)
-            {
-                lastErrorText = "Чек не відкрито.";
-                return false;
-            }
+            if (!IsReceiptOpen()) return false;
             activeReceipt.Goods.Add(new Good
             {
                 Code = code,
@@ -236,11 +238,7 @@ namespace CheckBox.Driver
 
         protected bool UpdateReceipt()
         {
-            if (activeReceipt == null)
-            {
-                lastErrorText = "Чек не відкрито.";
-                return false;
-            }
+            if (!IsReceiptOpen()) return false;
             activeReceipt.Header = Header;
             activeReceipt.Footer = Footer;
             activeReceipt.Barcode = Barcode;
@@ -250,11 +248,7 @@ namespace CheckBox.Driver
 
         protected bool CloseReceipt(PaymentInfoEx paymentInfo)
         {
-            if (activeReceipt == null)
-            {
-                lastErrorText = "Чек не відкрито.";
-                return false;
-            }
+            if (!IsReceiptOpen()) return false;
             var receipt = activeReceipt;
             receipt.Payments = paymentInfo.Payments;
             receipt.RelatedReceiptId = paymentInfo.RelatedReceiptId;
