@@ -234,11 +234,11 @@ namespace CheckBox.FiscalDriver
                     Label = Config.Driver.Payments[3]
                 });
             }
-            // This is stored before closing, so it holds this attempt's payments even if
-            // CloseReceipt fails.
-            lastPaymentInfo = paymentInfo;
+            // This is stored only after a successful close, so a failed close leaves the payments
+            // collected by SetCardDataExt for the next attempt.
             if (CloseReceipt(paymentInfo))
             {
+                lastPaymentInfo = paymentInfo;
                 // The shift and register info are refreshed only after a successful close, so
                 // LastCheckNum and the CCAS/GLCN values include this receipt. Their own results do
                 // not change the OK returned.
@@ -354,11 +354,11 @@ namespace CheckBox.FiscalDriver
                     Label = Config.Driver.Payments[3]
                 });
             }
-            // After a close, lastPaymentInfo holds every payment of this receipt, including cash.
-            // It stays that way until OpenCheck or the next close replaces it.
-            lastPaymentInfo = paymentInfo;
+            // After a successful close, lastPaymentInfo holds every payment of this receipt,
+            // including cash. It stays that way until OpenCheck or the next close replaces it.
             if (CloseReceipt(paymentInfo))
             {
+                lastPaymentInfo = paymentInfo;
                 GetShift();
                 GetKasaInfo();
                 return OK;
@@ -1023,12 +1023,12 @@ namespace CheckBox.FiscalDriver
 
         /// <summary>
         /// The register info is refreshed first so that the document counters are current. S5 is
-        /// "0" while a shift is open and "1" otherwise.
+        /// "0" while a shift is open and "1" otherwise. A failed refresh returns the error.
         /// </summary>
         public int GLCN()
         {
             Log.Debug("Calling method [GLCN]");
-            GetKasaInfo();
+            if (!GetKasaInfo()) return GeneralError;
             // S6 is the open shift's id. With no open shift it is the next expected id: a last
             // shift id of 41 gives "42", and no known shift gives "1".
             data = new BelsaViaData
