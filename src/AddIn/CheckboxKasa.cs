@@ -38,16 +38,16 @@ namespace AddIn
         {
 			Log.Information("CheckboxKasa constructor"); 
             _b = new AddinBase();
-            // Default labels are filled in only when no payment list exists yet. CloseCheck uses
-            // entry 0 as the cash label, and CloseCheckExt uses entries from 1 onward for card
-            // amounts.
+            // Default labels are filled in only when the payment list is missing or empty.
+            // CloseCheck uses entry 0 as the cash label, and CloseCheckExt uses entries from 1
+            // onward for card amounts.
             if ((Config?.Driver?.Payments?.Count ?? 0) == 0)
             {
                 if (Config == null)
                     Config = new ConfigInfo();
                 if (Config.Driver == null)
                     Config.Driver = new Driver();
-                if (Config.Driver.Payments == null)
+                if ((Config.Driver.Payments?.Count ?? 0) == 0)
                     Config.Driver.Payments = new List<string>() { "Готівка", "Безготівкова", "Кредит", "Сертифікат" };
             }
             _b.typeOfPayments = Config?.Driver?.Payments ?? new List<string>();
