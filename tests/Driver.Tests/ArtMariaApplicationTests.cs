@@ -90,6 +90,15 @@ namespace Driver.Tests
             Assert.Equal(OK, maria.CloseCheckExt(0, 0, 0, 0, 50000, 0));
             Assert.Equal(new[] { "1111", "2222" }, agent.Last.Payments.Select(p => (string)p["card_mask"]));
             Assert.Equal(new[] { "Безготівкова", "Кредит" }, agent.Last.Payments.Select(p => (string)p["label"]));
+
+            maria.OpenCheck("1");
+            Item(10000, 1000);
+            maria.SetCardDataExt(3000, 1, "1111", "Банк", "A1", "R1", "VISA", "", "T1", "", "N1");
+            maria.SetCardDataExt(2000, 2, "2222", "Банк", "A2", "R2", "MC", "", "T1", "", "N2");
+            Assert.Equal(Error, maria.CloseCheckExt(0, 0, 0, 0, 5000, 4000));
+            Assert.Contains("менша за суму чека", maria.LastErrorText);
+            Assert.Equal(OK, maria.CloseCheckExt(0, 0, 0, 0, 5000, 5000));
+            Assert.Equal(new[] { "CASH:5000", "CASHLESS:3000", "CASHLESS:2000" }, agent.Last.Payments.Select(p => $"{p["type"]}:{(long)p["value"]}"));
         }
 
         [Fact]
@@ -264,6 +273,10 @@ namespace Driver.Tests
             var id = agent.Agent.RegisterId.ToString();
             Assert.Equal(id.Substring(id.Length - 10).ToUpper(), maria.s1);
             Assert.Equal(agent.Agent.FiscalNumber, maria.s11);
+
+            var unreachable = AgentFixture.WithSettings(s => s["AgentPort"] = AgentFixture.FreePort(), () => new ArtMariaApplication());
+            Assert.Equal(Error, unreachable.GLCN());
+            Assert.Contains("не відповідає", unreachable.LastErrorText);
         }
 
         [Fact]

@@ -1,11 +1,10 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Xml.Linq;
 using AddIn;
 using CheckBox.FiscalDriver;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Driver.Tests
@@ -81,10 +80,7 @@ namespace Driver.Tests
             Assert.Equal("Каса 1", id);
             Assert.True(kasa.Close(id));
 
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            var port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            var port = AgentFixture.FreePort();
             kasa.SetParameter("Port", port);
             Assert.False(kasa.Open(out _));
             Assert.Contains($":{port}/", LastError());
@@ -127,6 +123,12 @@ namespace Driver.Tests
             Assert.True(kasa.GetLastReceiptFiscalNumber("", out var fiscal));
             Assert.True(kasa.GetLastReceiptQRTaxUrl("", out var url));
             Assert.Equal(new[] { receipt.Id.ToString(), receipt.FiscalCode, receipt.TaxUrl }, new[] { id, fiscal, url });
+
+            var unlabelled = AgentFixture.WithSettings(s => s["Driver"]["Payments"] = new JArray(), () => new CheckboxKasa());
+            Assert.True(unlabelled.OpenCheck("", true, false, false, out _, out _));
+            Assert.True(unlabelled.PrintFiscalString("", "Товар", 1, 10, 10, 1, 20));
+            Assert.True(unlabelled.CloseCheck("", 10, 0, 0, 0));
+            Assert.Equal("Готівка", (string)agent.Last.Payments.Single()["label"]);
         }
 
         [Fact]
